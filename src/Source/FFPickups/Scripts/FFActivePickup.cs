@@ -124,7 +124,7 @@ namespace BrivaRo.PickupManager
 			if(m_TimeLeft > 0.0f)
 			{
 				//audio loop start playing
-				if(_pickupDef.m_AudioLoop != null && m_SoundEffect != null && !m_SoundEffect.isPlaying)
+				if(!m_Paused && _pickupDef.m_AudioLoop != null && m_SoundEffect != null && !m_SoundEffect.isPlaying)
 				{ 
 					m_SoundEffect.pitch = 1f;
 					m_SoundEffect.loop = true;
