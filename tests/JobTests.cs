@@ -94,6 +94,10 @@ namespace BrivaRo.PickupManager.Tests
 			Assert.True( lManager.GetPickup( typeof(Timed) ).PickupEffect.isPlaying );
 			Assert.True( lManager.GetPickup( typeof(Timed) ).PickupLoopingEffect.isPlaying );
 			Assert.True( lModel.PickedUp );
+
+			// Picked up again, it plays on a new source and lets the old one go
+			lManager.OnPickup( lModel, typeof(Timed), true );
+			Assert.False( lSource.isPlaying );
 		}
 
 		[Fact]
@@ -141,10 +145,11 @@ namespace BrivaRo.PickupManager.Tests
 		[Fact]
 		public void APausedPickupStandsStill()
 		{
-			var lManager = Scene.Start( Scene.Define<Timed>( 2f, 0f ) );
+			var lManager = Scene.Start( Scene.Define<Timed>( 2f, 0f ), Scene.Define<Coin>( 0.25f, 5f ) );
 			lManager.OnPickup( null, typeof(Timed), true );
 			var lSource = Object.FindObjectOfType<AudioSource>();
 			var lLooping = lManager.GetPickup( typeof(Timed) ).PickupLoopingEffect;
+			lManager.OnPickup( null, typeof(Coin), true );
 
 			lManager.PausePickup( typeof(Timed), true );
 			Scene.Frame( lManager, 4 );
@@ -158,21 +163,29 @@ namespace BrivaRo.PickupManager.Tests
 			Assert.False( lManager.PickupPaused( typeof(Timed) ) );
 			Assert.True( lSource.isPlaying );
 			Assert.True( lLooping.isPlaying );
+
+			// The coin finished its time in the first frame and stays finished through its cooldown
+			Assert.False( lManager.GetPickup( typeof(Coin) ).PickupLoopingEffect.isPlaying );
 		}
 
 		[Fact]
 		public void ClearEndsEveryPickupAtOnce()
 		{
-			var lManager = Scene.Start( Scene.Define<Timed>( 0.25f, 5f ), Scene.Define<Coin>( 2f, 5f ) );
+			var lManager = Scene.Start( Scene.Define<Timed>( 0.25f, 5f ), Scene.Define<Coin>( 0.25f, 5f ) );
 			lManager.OnPickup( null, typeof(Timed), false );
 			lManager.OnPickup( null, typeof(Coin), false );
 			Scene.Frame( lManager );
+			var lCoin = lManager.OnPickup( null, typeof(Coin), false );
 			var lEnded = 0;
+			var lCompleted = new List<FFActivePickup>();
 			lManager.PickupCooldownComplete += lPickup => ++lEnded;
+			lManager.PickupComplete += lCompleted.Add;
 
 			lManager.ClearPickups();
 
 			Assert.Equal( 2, lEnded );
+			// Both completed at their time end; the coin, picked up again in its cooldown, completes anew
+			Assert.Equal( new[] { lCoin }, lCompleted );
 			Assert.False( lManager.HasActivePickup( typeof(Timed) ) );
 			Assert.False( lManager.HasActivePickup( typeof(Coin) ) );
 		}
@@ -208,7 +221,7 @@ namespace BrivaRo.PickupManager.Tests
 
 			Scene.Frame( lManager, 2 );
 			Assert.False( lManager.HasActivePickup( typeof(Timed) ) );
-			Assert.Equal( new[] { "finish", "time end", "update", "finish", "destroy" }, lEvents );
+			Assert.Equal( new[] { "finish", "time end", "update", "destroy" }, lEvents );
 		}
 	}
 }

@@ -22,6 +22,7 @@ namespace BrivaRo.PickupManager
 		private float m_MaxTime;
 		private float m_Volume = 1f;
 		private bool m_Paused;
+		private bool m_Finished;
 		private float m_Cooldown;
 
 		public float Duration { get { return m_MaxTime; } }
@@ -107,6 +108,8 @@ namespace BrivaRo.PickupManager
 				if(_pickupDef.m_AudioLoop != null && audioSrc != null)
 				{
 					m_LoopingSound = _pickupDef.m_AudioLoop;
+					if(m_SoundEffect != null && !m_Finished)
+						m_SoundEffect.Stop();
 					m_SoundEffect = audioSrc;
 				}
 
@@ -117,6 +120,7 @@ namespace BrivaRo.PickupManager
 					m_EffectLooping.Play();
 				}
 			}
+			m_Finished = false;
 		}
 
 		public bool Update()
@@ -181,6 +185,7 @@ namespace BrivaRo.PickupManager
 
 		public void Finish()
 		{
+			m_Finished = true;
 			if(OnFinish != null)
 			{
 				OnFinish(this);
@@ -203,7 +208,8 @@ namespace BrivaRo.PickupManager
 
 		public void Destroy()
 		{
-			Finish();
+			if(!m_Finished)
+				Finish();
 			if(OnDestroy != null)
 			{
 				OnDestroy(this);
@@ -277,7 +283,7 @@ namespace BrivaRo.PickupManager
 					m_EffectLooping.Clear();
 				}
 			}
-			else
+			else if(m_TimeLeft > 0.0f)
 			{
 				if(m_SoundEffect != null)
 				{
