@@ -61,7 +61,7 @@ namespace BrivaRo.PickupManager
 			{
 				if( _pickups[ii].DataReference.m_EffectOnPickedUp != null )
 				{
-					var tempGo = Instantiate( _pickups[ii].DataReference.m_EffectOnPickedUp.gameObject ) as GameObject;
+					var tempGo = Instantiate( _pickups[ii].DataReference.m_EffectOnPickedUp );
 					Generic.ObjectAttach( tempGo.transform, _attachParticlesTo );
 					_pickups[ii].PickupEffect = tempGo.GetComponent<ParticleSystem>();
 					if (_pickups[ii].PickupEffect == null)
@@ -73,7 +73,7 @@ namespace BrivaRo.PickupManager
 
 				if( _pickups[ii].DataReference.m_EffectLooping != null )
 				{
-	                var tempGo = Instantiate( _pickups[ii].DataReference.m_EffectLooping.gameObject ) as GameObject;
+	                var tempGo = Instantiate( _pickups[ii].DataReference.m_EffectLooping );
 					Generic.ObjectAttach( tempGo.transform, _attachParticlesTo );
 					_pickups[ii].PickupLoopingEffect = tempGo.GetComponent<ParticleSystem>();
 					if ( _pickups[ii].PickupLoopingEffect == null)
