@@ -87,18 +87,18 @@ namespace BrivaRo.PickupManager
 				}
 			}
 
-			ParticleSystem ps = data.PickupEffect;
-			if(lPlayEffect && ps != null)
+			ParticleSystem pickupEffect = data.PickupEffect;
+			if(lPlayEffect && pickupEffect != null)
 			{
-				if(!ps.isPlaying)
+				if(!pickupEffect.isPlaying)
 				{
-					ps.gameObject.SetActive(true);
-					ps.Play();
+					pickupEffect.gameObject.SetActive(true);
+					pickupEffect.Play();
 				}
 				else
 				{
-					ps.Stop();
-					ps.Play();
+					pickupEffect.Stop();
+					pickupEffect.Play();
 				}
 			}
 
@@ -113,10 +113,10 @@ namespace BrivaRo.PickupManager
 					m_SoundEffect = audioSrc;
 				}
 
-				ParticleSystem ps2 = data.PickupLoopingEffect;
-				if(ps2 != null)
+				ParticleSystem loopingEffect = data.PickupLoopingEffect;
+				if(loopingEffect != null)
 				{
-					m_EffectLooping = ps2;
+					m_EffectLooping = loopingEffect;
 					m_EffectLooping.Play();
 				}
 			}
