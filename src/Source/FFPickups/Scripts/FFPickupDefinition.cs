@@ -86,10 +86,10 @@ namespace BrivaRo.PickupManager
 
 		public void SetDurationFromBase( float newBaseDuration )
 		{
-            float lDeltaDuration = GetUpgradeLevelAt( 0 ).m_Duration;
+            float lOldBaseDuration = GetUpgradeLevelAt( 0 ).m_Duration;
             for( int ii = 0; ii < upgradeLevel.Length; ++ii )
 			{
-				upgradeLevel[ii].m_Duration = upgradeLevel[ii].m_Duration - lDeltaDuration + newBaseDuration;
+				upgradeLevel[ii].m_Duration = upgradeLevel[ii].m_Duration - lOldBaseDuration + newBaseDuration;
             }
         }
 
