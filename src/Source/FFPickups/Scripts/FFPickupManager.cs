@@ -124,13 +124,13 @@ namespace BrivaRo.PickupManager
 			return null;
 		}
 
-		public virtual int GetPickupUpgrade( Type lPickup ) 
+		public virtual int GetPickupUpgrade( Type lPickupType ) 
 		{ 
 			if( m_Upgrades == null || m_Upgrades.Count == 0 )
             {
 				PreparePickups();
 			}
-			return m_Upgrades[lPickup]; 
+			return m_Upgrades[lPickupType]; 
 		}
 
 		// Find pickup from tag
@@ -339,14 +339,14 @@ namespace BrivaRo.PickupManager
 			m_ActiveCollection.Insert( 0, lPickupModel );
 		}
 		
-		public void CollectionReleasePickup( FFPickupModel lPickupBase )
+		public void CollectionReleasePickup( FFPickupModel lPickupModel )
 		{
 			if( m_IsUpdatingPickups )
 			{
-				m_PendingRelease.Add( lPickupBase );
+				m_PendingRelease.Add( lPickupModel );
 				return;
 			}
-			m_ActiveCollection.Remove( lPickupBase ); 
+			m_ActiveCollection.Remove( lPickupModel ); 
 		}
 
 		protected virtual void Update ()
