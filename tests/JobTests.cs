@@ -5,7 +5,7 @@ using Xunit;
 namespace BrivaRo.PickupManager.Tests
 {
 	/// <summary>
-	/// One test a job of ../shared/JOBS.md
+	/// One test for each job a game gives the manager
 	/// </summary>
 	public class JobTests
 	{
